@@ -24,16 +24,22 @@ namespace VallaLio.Seed.Tests
         }
 
         [Theory]
-        [InlineData(0)]
-        [InlineData(1)]
-        [InlineData(2)]
-        [InlineData(3)]
-        public void EncodeThenDecodeGivesTheText(int hashId)
+        [InlineData(0, Text)]
+        [InlineData(1, Text)]
+        [InlineData(2, Text)]
+        [InlineData(3, Text)]
+        [InlineData(0, "東京")] // characters above U+0FB9 take 6 hex digits
+        [InlineData(1, "東京")]
+        [InlineData(3, "😀!")] // the random rotation must not split the pair, 1 in 2 before the fix
+        public void EncodeThenDecodeGivesTheText(int hashId, string text)
         {
-            var encoded = Crypto.Encode(Text, "secret", hashId);
+            for (var i = 0; i < 20; i++)
+            {
+                var encoded = Crypto.Encode(text, "secret", hashId);
 
-            Assert.NotEqual(Text, encoded);
-            Assert.Equal(Text, Crypto.Decode(encoded, "secret", hashId));
+                Assert.NotEqual(text, encoded);
+                Assert.Equal(text, Crypto.Decode(encoded, "secret", hashId));
+            }
         }
 
         [Fact]

@@ -34,7 +34,7 @@ namespace VallaLio.Seed.Cryptography
             var crypted2 = string.Empty;
             foreach (var c in text)
             {
-                crypted2 += (c + compare2[cont]).ToString("X3");
+                crypted2 += (c + compare2[cont]).ToString(c + compare2[cont] > 0xFFF ? "X6" : "X3");
                 cont++;
             }
 
@@ -59,11 +59,17 @@ namespace VallaLio.Seed.Cryptography
             var decryptedTextLength = int.Parse(encoded[textLength - 18] + "" + encoded[textLength - 19] + "" + encoded[textLength - 17] + "" + encoded[0], NumberStyles.HexNumber);
             var compare = new StringBuilder().Insert(0, encoded.Substring(textLength - 16, 16), decryptedTextLength / 16 + 1).ToString();
 
-            var encodedFinal = encoded.Substring(1, decryptedTextLength * 3);
+            var encodedFinal = encoded.Substring(1);
 
             var desencriptado2 = string.Empty;
+            var start = 0;
             for (var i = 0; i < decryptedTextLength; i++)
-                desencriptado2 += ((char)(int.Parse(encodedFinal.Substring(i * 3, 3), NumberStyles.HexNumber) - compare[i])).ToString();
+            {
+                // A value above 0xFFF is written in 6 digits, whose first 3 are below 0x30 as no 3-digit value is.
+                var width = int.Parse(encodedFinal.Substring(start, 3), NumberStyles.HexNumber) < 0x30 ? 6 : 3;
+                desencriptado2 += ((char)(int.Parse(encodedFinal.Substring(start, width), NumberStyles.HexNumber) - compare[i])).ToString();
+                start += width;
+            }
 
             if (string.IsNullOrEmpty(secret))
                 return desencriptado2;

@@ -19,6 +19,8 @@ namespace VallaLio.Seed.Cryptography
 
             var len = text.Length;
             var lastChar = Rand.Next(0, Math.Min(len - 1, 255));
+            if (lastChar > 0 && char.IsLowSurrogate(text[lastChar]))
+                lastChar--;
             text = text.Substring(lastChar) + text.Substring(0, lastChar);
 
             var arrByte = System.Text.Encoding.UTF8.GetBytes(text);
