@@ -13,6 +13,7 @@ namespace VallaLio.Seed.Tests
         {
             Assert.Equal("5D41402ABC4B2A76B9719D911017C592", Crypto.ComputeHash("hello"));
             Assert.Equal("5D41402ABC4B2A76B9719D911017C59200", Crypto.GetHash("hello"));
+            Assert.Equal("66DDCD97CFDEABB2F6FB8A999B4BC76F", Crypto.ComputeHash("é")); // MD5 of its UTF-8 bytes
         }
 
         [Theory]

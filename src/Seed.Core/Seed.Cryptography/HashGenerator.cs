@@ -92,7 +92,7 @@ namespace VallaLio.Seed.Cryptography
         {
             var hash = new MD5CryptoServiceProvider();
 
-            var textBytes = System.Text.Encoding.ASCII.GetBytes(text);
+            var textBytes = System.Text.Encoding.UTF8.GetBytes(text);
             var result = BitConverter.ToString(hash.ComputeHash(textBytes)).Replace("-", string.Empty);
 
             hash.Dispose();
