@@ -20,19 +20,19 @@ namespace VallaLio.Seed.Cryptography
 
             text = string.IsNullOrEmpty(secret) ? text : (text + ComputeHash(secret));
             var textLength = text.Length;
-            var asasa = textLength % 7;
+            var maskByte = textLength % 7;
 
-            var compare = string.Empty;
+            var mask = string.Empty;
             for (int i = 0; i < 8; i++)
-                compare += asasa.ToString("X2");
+                mask += maskByte.ToString("X2");
 
-            var compare2 = new StringBuilder().Insert(0, compare, textLength / 16 + 1).ToString();
+            var repeatedMask = new StringBuilder().Insert(0, mask, textLength / 16 + 1).ToString();
 
             var cont = 0;
-            var crypted2 = string.Empty;
+            var crypted = string.Empty;
             foreach (var c in text)
             {
-                crypted2 += (c + compare2[cont]).ToString(c + compare2[cont] > 0xFFF ? "X6" : "X3");
+                crypted += (c + repeatedMask[cont]).ToString(c + repeatedMask[cont] > 0xFFF ? "X6" : "X3");
                 cont++;
             }
 
@@ -40,11 +40,11 @@ namespace VallaLio.Seed.Cryptography
 
             return string.Format("{0}{1}{2}{3}{4}{5}{6}",
                 cTextLength[3],
-                crypted2 + compare.Substring(0, 16 - textLength * 3 % 16),
+                crypted + mask.Substring(0, 16 - textLength * 3 % 16),
                 cTextLength[1],
                 cTextLength[0],
                 cTextLength[2],
-                compare,
+                mask,
                 GetHashIdCoded(Id).ToString("X2"));
         }
 
@@ -52,29 +52,29 @@ namespace VallaLio.Seed.Cryptography
         {
             encoded = encoded.Substring(0, encoded.Length - 2);
 
-            var textLength = encoded.Length;
-            var decryptedTextLength = int.Parse(encoded[textLength - 18] + "" + encoded[textLength - 19] + "" + encoded[textLength - 17] + "" + encoded[0], NumberStyles.HexNumber);
+            var encodedLength = encoded.Length;
+            var decryptedTextLength = int.Parse(encoded[encodedLength - 18] + "" + encoded[encodedLength - 19] + "" + encoded[encodedLength - 17] + "" + encoded[0], NumberStyles.HexNumber);
 
-            var compare = new StringBuilder().Insert(0, encoded.Substring(textLength - 16, 16), decryptedTextLength / 16 + 1).ToString();
+            var repeatedMask = new StringBuilder().Insert(0, encoded.Substring(encodedLength - 16, 16), decryptedTextLength / 16 + 1).ToString();
 
             var encodedFinal = encoded.Substring(1);
 
-            var desencriptado2 = string.Empty;
+            var decrypted = string.Empty;
             var start = 0;
             for (var i = 0; i < decryptedTextLength; i++)
             {
                 // A value above 0xFFF is written in 6 digits, whose first 3 are below 0x30 as no 3-digit value is.
                 var width = int.Parse(encodedFinal.Substring(start, 3), NumberStyles.HexNumber) < 0x30 ? 6 : 3;
-                desencriptado2 += ((char)(int.Parse(encodedFinal.Substring(start, width), NumberStyles.HexNumber) - compare[i])).ToString();
+                decrypted += ((char)(int.Parse(encodedFinal.Substring(start, width), NumberStyles.HexNumber) - repeatedMask[i])).ToString();
                 start += width;
             }
 
             if (string.IsNullOrEmpty(secret))
-                return desencriptado2;
+                return decrypted;
 
             var hash = ComputeHash(secret);
-            var found = desencriptado2.LastIndexOf(hash, StringComparison.Ordinal);
-            return found == -1 ? string.Empty : desencriptado2.Remove(found, hash.Length);
+            var found = decrypted.LastIndexOf(hash, StringComparison.Ordinal);
+            return found == -1 ? string.Empty : decrypted.Remove(found, hash.Length);
         }
     }
 }
