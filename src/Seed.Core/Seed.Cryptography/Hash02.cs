@@ -61,14 +61,14 @@ namespace VallaLio.Seed.Cryptography
             if (encoded == null)
                 return null;
 
-            var tam = encoded.Length - 1;
-            var i = encoded[tam];
+            var size = encoded.Length - 1;
+            var digit = encoded[size];
 
-            var t1 = tam / 2;
+            var t1 = size / 2;
             char[] desc1;
             char[] desc2;
 
-            if (tam % 2 == 0)
+            if (size % 2 == 0)
             {
                 desc2 = encoded.Substring(0, t1).ToCharArray();
                 desc1 = encoded.Substring(t1, t1).ToCharArray();
@@ -79,7 +79,7 @@ namespace VallaLio.Seed.Cryptography
                 desc2 = encoded.Substring((t1 + 1), t1).ToCharArray();
             }
 
-            var charArrayForDecode = new char[tam];
+            var charArrayForDecode = new char[size];
             var c1 = 1;
             for (var w = 0; w < desc1.Length; w++)
             {
@@ -91,9 +91,9 @@ namespace VallaLio.Seed.Cryptography
 
             Array.Reverse(charArrayForDecode);
 
-            var notInitial = alphabet.Length;
-            var index = (notInitial % 7) + (i - 48);
-            for (var j = 0; j < tam; j++)
+            var alphabetLength = alphabet.Length;
+            var index = (alphabetLength % 7) + (digit - 48);
+            for (var j = 0; j < size; j++)
             {
                 var p = Array.IndexOf(alphabet, charArrayForDecode[j]);
                 if (p >= 0)
@@ -101,9 +101,9 @@ namespace VallaLio.Seed.Cryptography
                     p -= j + index;
                     if (p < 0)
                     {
-                        p = notInitial + (p % notInitial);
-                        if (p == notInitial)
-                            p = 0x0;
+                        p = alphabetLength + (p % alphabetLength);
+                        if (p == alphabetLength)
+                            p = 0;
                     }
                     charArrayForDecode[j] = alphabet[p];
                 }

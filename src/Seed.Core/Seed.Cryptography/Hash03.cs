@@ -90,13 +90,13 @@ namespace VallaLio.Seed.Cryptography
         private byte[] Mix(byte[] chrText)
         {
             var length = chrText.Length;
-            var meio = (length / 2) - 1;
+            var middle = (length / 2) - 1;
 
-            for (var i = 0x2; i <= meio; i += 0x3)
+            for (var i = 2; i <= middle; i += 3)
             {
                 var c = chrText[i];
-                chrText[i] = chrText[i + meio];
-                chrText[i + meio] = c;
+                chrText[i] = chrText[i + middle];
+                chrText[i + middle] = c;
             }
             return chrText;
         }
