@@ -57,17 +57,7 @@ namespace VallaLio.Seed.Cryptography
 
             var repeatedMask = new StringBuilder().Insert(0, encoded.Substring(encodedLength - 16, 16), decryptedTextLength / 16 + 1).ToString();
 
-            var encodedFinal = encoded.Substring(1);
-
-            var decrypted = string.Empty;
-            var start = 0;
-            for (var i = 0; i < decryptedTextLength; i++)
-            {
-                // A value above 0xFFF is written in 6 digits, whose first 3 are below 0x30 as no 3-digit value is.
-                var width = int.Parse(encodedFinal.Substring(start, 3), NumberStyles.HexNumber) < 0x30 ? 6 : 3;
-                decrypted += ((char)(int.Parse(encodedFinal.Substring(start, width), NumberStyles.HexNumber) - repeatedMask[i])).ToString();
-                start += width;
-            }
+            var decrypted = DecodeHexChars(encoded.Substring(1), repeatedMask, decryptedTextLength);
 
             if (string.IsNullOrEmpty(secret))
                 return decrypted;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using System.Security.Cryptography;
 
@@ -81,6 +82,21 @@ namespace VallaLio.Seed.Cryptography
             }
 
             throw GetDefaultException();
+        }
+
+        internal static string DecodeHexChars(string encodedFinal, string repeatedMask, int decryptedTextLength)
+        {
+            var decrypted = string.Empty;
+            var start = 0;
+            for (var i = 0; i < decryptedTextLength; i++)
+            {
+                // A value above 0xFFF is written in 6 digits, whose first 3 are below 0x30 as no 3-digit value is.
+                var width = int.Parse(encodedFinal.Substring(start, 3), NumberStyles.HexNumber) < 0x30 ? 6 : 3;
+                decrypted += ((char)(int.Parse(encodedFinal.Substring(start, width), NumberStyles.HexNumber) - repeatedMask[i])).ToString();
+                start += width;
+            }
+
+            return decrypted;
         }
 
         internal static Exception GetDefaultException()
